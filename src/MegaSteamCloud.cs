@@ -136,10 +136,10 @@ public static class MegaSteamCloud {
         // Success needs both no IO failure and an OK result.
         fileWriteExternalCallback?.Invoke(!bIOFailure && pCallback.m_eResult == EResult.k_EResultOK);
         // Cleared before dequeuing so the next request starts right away instead of being queued
-        // again.
+        // again; one that is rejected at once leaves it clear, so the one after it is taken too.
         FileWriteBusy = false;
 
-        if(fileWriteQueue.Count > 0) {
+        while(!FileWriteBusy && fileWriteQueue.Count > 0) {
             if(fileWriteQueue.TryDequeue(out SaveFileInfo pSaveFileInfo)) {
                 SaveFileAsync(pSaveFileInfo);
             }
@@ -210,7 +210,9 @@ public static class MegaSteamCloud {
 
         FileReadBusy = false;
 
-        if(fileLoadQueue.Count > 0) {
+        // A queued read that answers at once, such as one of a missing file, starts no read, so
+        // the next one is taken too.
+        while(!FileReadBusy && fileLoadQueue.Count > 0) {
             if(fileLoadQueue.TryDequeue(out LoadFileInfo pLoadFileInfo)) {
                 LoadFileAsync(pLoadFileInfo);
             }

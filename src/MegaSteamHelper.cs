@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Steamworks;
 using UnityEngine;
@@ -12,10 +13,16 @@ public static class MegaSteamHelper {
     public static Sprite GetMediumAvatar(CSteamID steamID) {
         if(RequestMediumAvatar(steamID)) {
             Texture2D steamAvatar = new Texture2D(64, 64, TextureFormat.RGBA32, false);
-            steamAvatar.LoadRawTextureData(mediumAvatars[steamID]);
+            // Steam's image rows run top down and the texture's bottom up, so the rows are loaded in
+            // reverse order.
+            byte[] image = mediumAvatars[steamID];
+            byte[] rows = new byte[image.Length];
+            for(int row = 0; row < 64; row++) {
+                Array.Copy(image, row * 64 * 4, rows, (63 - row) * 64 * 4, 64 * 4);
+            }
+            steamAvatar.LoadRawTextureData(rows);
             steamAvatar.Apply();
-            // The texture rows run bottom up, so the y pivot of -0.5 is relied on for placing the
-            // sprite.
+            // The y pivot of -0.5 is relied on for placing the sprite.
             return Sprite.Create(steamAvatar, new Rect(0, 0, 64, 64), new Vector2(0.5f, -0.5f), 100);
         }
         return null;

@@ -185,7 +185,7 @@ public static class MegaSteamLobby
             {
                 RoomLobbyID = new CSteamID(param.m_ulSteamIDLobby);
                 SetRoomData("Type", "Room");
-                SetPartyType(ELobbyType.k_ELobbyTypeInvisible);
+                SteamMatchmaking.SetLobbyType(RoomLobbyID, ELobbyType.k_ELobbyTypeInvisible);
                 OnSteamRoomJoined?.Invoke();
             }
         }

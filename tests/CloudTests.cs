@@ -11,7 +11,9 @@ public class CloudTests {
     [Fact]
     public void AsyncSavesAndLoadsRunOneAtATimeInOrder() {
         List<string> answers = new List<string>();
-        foreach(string name in new[] { "a.sav", "b.sav", "c.sav" }) {
+        // The empty name is rejected, as a write and as a missing file, while the others wait.
+        string[] names = { "a.sav", "", "b.sav", "c.sav" };
+        foreach(string name in names) {
             byte[] data = Encoding.UTF8.GetBytes("data of " + name);
             MegaSteamCloud.SaveFileAsync(name, data, (uint)data.Length, saved => answers.Add(name + " saved " + saved));
         }
@@ -20,15 +22,15 @@ public class CloudTests {
         Game.Frames();
         Assert.False(MegaSteamCloud.FileWriteBusy);
 
-        foreach(string name in new[] { "a.sav", "b.sav", "c.sav" }) {
-            MegaSteamCloud.LoadFileAsync(name, bytes => answers.Add(Encoding.UTF8.GetString(bytes)));
+        foreach(string name in names) {
+            MegaSteamCloud.LoadFileAsync(name, bytes => answers.Add(bytes == null ? "null" : Encoding.UTF8.GetString(bytes)));
         }
         Assert.True(MegaSteamCloud.FileReadBusy);
         Game.Frames();
 
         Assert.Equal(new[] {
-            "a.sav saved True", "b.sav saved True", "c.sav saved True",
-            "data of a.sav", "data of b.sav", "data of c.sav",
+            "a.sav saved True", " saved False", "b.sav saved True", "c.sav saved True",
+            "data of a.sav", "null", "data of b.sav", "data of c.sav",
         }, answers);
     }
 

@@ -42,7 +42,8 @@ public class UserTests {
         Assert.Equal(TextureFormat.RGBA32, sprite.texture.format);
         byte[] pixels = new byte[64 * 64 * 4];
         Assert.True(SteamUtils.GetImageRGBA(SteamFriends.GetMediumFriendAvatar(friend), pixels, pixels.Length));
-        Assert.Equal(pixels, sprite.texture.GetRawTextureData());
+        // Steam's rows run top down and a texture's bottom up.
+        Assert.Equal(Enumerable.Range(0, 64).Reverse().SelectMany(row => pixels.Skip(row * 64 * 4).Take(64 * 4)), sprite.texture.GetRawTextureData());
         // The signed-in user's data is local, so that avatar comes at once.
         Assert.NotEqual(pixels, MegaSteamHelper.GetMediumAvatar(me).texture.GetRawTextureData());
     }
